@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 using System.Reflection;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Runtime.InteropServices;
-using static LogData;
+using static Z100MemModuleDownload.LogData;
 using System.Drawing;
 
 namespace Z100MemModuleDownload
