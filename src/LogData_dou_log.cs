@@ -103,7 +103,7 @@ namespace Z100MemModuleDownload
             {
                 if (key != GOOD_KEY)
                     return false;
-                else if (type1 < LOG_DOU_ENUM.LOG_DOU_END)
+                else if (type1 < LOG_DOU_ENUM.LOG_DOU_END || type1 == LOG_DOU_ENUM.LOG_DOU_CORRUPTED)
                 {
                     if (type1 != type2)
                     {

@@ -83,7 +83,7 @@ namespace Z100MemModuleDownload
             {
                 if (key != GOOD_KEY)
                     return false;
-                else if (type1 < LOG_EVENTS_ENUM.LOG_EVENTS_ALARM_END)
+                else if (type1 < LOG_EVENTS_ENUM.LOG_EVENTS_ALARM_END || type1 == LOG_EVENTS_ENUM.LOG_EVENTS_CORRUPTED)
                 {
                     if (type1 != type2)
                     {

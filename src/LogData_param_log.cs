@@ -367,7 +367,7 @@ namespace Z100MemModuleDownload
             {
                 if (key != GOOD_KEY)
                     return false;
-                else if (type1 < LOG_CONFIG_ENUM.LOG_CONFIG_CONFIG_CHANGE_END)
+                else if (type1 < LOG_CONFIG_ENUM.LOG_CONFIG_CONFIG_CHANGE_END || type1 == LOG_CONFIG_ENUM.LOG_CONFIG_CORRUPTED)
                 {
                     if (type1 != type2)
                     {
