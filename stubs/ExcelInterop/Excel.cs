@@ -98,7 +98,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public interface _Worksheet
     {
-        string Name { get; set; }
+        string Name { set; }
         Range Cells { get; }
         Range Range { get; }
     }
@@ -114,7 +114,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public string Name
         {
-            get => sheet.Name;
             set => sheet.Name = value;
         }
         public Range Cells => new Range(sheet, null);
@@ -177,12 +176,10 @@ namespace Microsoft.Office.Interop.Excel
 
         public bool Bold
         {
-            get => font.Bold;
             set => font.Bold = value;
         }
         public System.Drawing.Color Color
         {
-            get => font.FontColor.Color;
             set => font.FontColor = XLColor.FromColor(value);
         }
     }
