@@ -50,7 +50,7 @@ namespace Z100MemModuleDownload
                 alarm.Alarm_Active_Mask = get_config_byte(data, ref index);
 
                 // Battery Volatage is 10th of mV
-                battery_voltage = get_config_uint16(data, ref index) / 1000.0;
+                battery_voltage = get_config_uint16(data, ref index) / 10000.0;
                 type2 = (LOG_EVENTS_ENUM)get_config_byte(data, ref index);
 
                 // Make it easier, convert date into a date object

@@ -149,8 +149,8 @@ namespace Z100MemModuleDownload
             {
                 if (_u == enum_units_t.METRIC)
                 {
-                    // Converts MMCF/hr and rounds to 3 decimals, so 3.0 becomes 23.597.
-                    return Math.Round((cfg.max_flow_rate_mcf_hr_x10000 * 7.86579072), 3);
+                    // Converts MMCF/hr to m3/hr and rounds to 3 decimals, so 3.0 becomes 84950.54.
+                    return Math.Round((cfg.max_flow_rate_mcf_hr_x10000 * 28316.846592), 3);
                 }
                 else
                 {

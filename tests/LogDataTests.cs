@@ -29,7 +29,7 @@ public class LogDataTests
     private static void Put16(byte[] r, int at, int v) => BitConverter.GetBytes((ushort)v).CopyTo(r, at);
     private static void Put32(byte[] r, int at, uint v) => BitConverter.GetBytes(v).CopyTo(r, at);
 
-    // Parameter record: density 7.00 lb/gal, back pressure 100 PSI, target rate 0.50 lb/MMCF.
+    // Parameter record: density 7.00 lb/gal, back pressure 100 PSI, target rate 0.50 lb/MMCF, max flow 3 MMCF/hr.
     private static byte[] ParamRecord(int type, enum_units_t units = enum_units_t.ENGLISH, byte mask = 0,
         enum_oper_mode_t mode = enum_oper_mode_t.MODE_TIMER, DateTime? t = null)
     {
@@ -38,6 +38,7 @@ public class LogDataTests
         r[17] = (byte)pump_displacement_enum.SPACER_06;
         Put16(r, 18, 100);
         Put16(r, 20, 50);
+        Put16(r, 26, 30000);
         r[33] = (byte)mode;
         r[37] = mask;
         r[41] = (byte)units;
@@ -133,12 +134,15 @@ public class LogDataTests
     [Fact]
     public void CsvRowsGiveEachRecordsTypeAndMessage()
     {
-        event_log started = Event(Record(LogData.EVENT_LOG_SIZE, 5, When));
+        byte[] ev = Record(LogData.EVENT_LOG_SIZE, 5, When);
+        Put16(ev, 13, 36000); // battery in tenths of mV
+        event_log started = Event(ev);
         param_log rate = Param(ParamRecord(28, enum_units_t.METRIC));
         dou_log daily = Dou(DouRecord(LOG_DOU_ENUM.LOG_DOUANALOGFS));
 
         Assert.Equal("Event", started.getLogCategoryString());
         Assert.Equal("System Started", started.getLogMsg());
+        Assert.Equal(3.6, started.getBatteryVoltage());
         Assert.Equal("Parameter", rate.getLogCategoryString());
         Assert.Equal("Target Injection Rate 8 mg/m3", rate.getLogMsg());
         Assert.Equal("DOU", daily.getLogCategoryString());
@@ -167,6 +171,7 @@ public class LogDataTests
         Assert.Equal(29, metric.Count);
         Assert.Equal(new[] { "7", "0.06", "100", "0.5" }, new[] { english[3], english[4], english[5], english[6] });
         Assert.Equal(new[] { "0.84", "0.06", "6.9", "8" }, new[] { metric[3], metric[4], metric[5], metric[6] });
+        Assert.Equal(new[] { "3", "84950.54" }, new[] { english[9], metric[9] });
         Assert.Equal("Odorant Density(g/cc)", param_log.getParameterHeader(enum_units_t.METRIC)[3]);
     }
 
