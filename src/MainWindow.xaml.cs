@@ -823,6 +823,13 @@ namespace Z100MemModuleDownload
         }
         private void SelectFile_Click(object sender, RoutedEventArgs e)
         {
+            // parseData refills the lists and buffer that the download and save workers read, so
+            // no file is opened while one of them holds Busy.
+            if (try_claim_thread() == false)
+            {
+                Status_msg = "Busy";
+                return;
+            }
             Status_msg = "Selecting .zmod File";
             String runningpath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             runningpath = System.IO.Path.Combine(runningpath, "mod");
@@ -849,6 +856,7 @@ namespace Z100MemModuleDownload
             {
                 Status_msg = "File Select Cancelled";
             }
+            unclaim_thread();
         }
         /// <summary>
         /// The output folder is ModOutput beside the current .zmod, created if missing;
