@@ -262,9 +262,10 @@ namespace Z100MemModuleDownload
             return logs;
         }
         /// <summary>
-        /// Runs on a worker thread. An open or write error shows a message instead of throwing.
+        /// Runs on a worker thread. An open or write error shows a message and returns false
+        /// instead of throwing.
         /// </summary>
-        private void write_csv(string filename)
+        private bool write_csv(string filename)
         {
             List<GenericLog> logs = orderLogs();
             try
@@ -286,14 +287,15 @@ namespace Z100MemModuleDownload
                                                 "Error Saving",
                                                 MessageBoxButton.OK,
                                                 MessageBoxImage.Information);
-                return;
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Writes one row per parameter log in the chosen units. The header comes from
         /// getParameterHeader with the same units, so column names follow the values.
         /// </summary>
-        private void write_parametercsv(string filename, enum_units_t units)
+        private bool write_parametercsv(string filename, enum_units_t units)
         {
             try
             {
@@ -325,15 +327,16 @@ namespace Z100MemModuleDownload
                                                 "Error Saving",
                                                 MessageBoxButton.OK,
                                                 MessageBoxImage.Information);
-                return;
+                return false;
             }
 
+            return true;
         }
         /// <summary>
         /// Each row is date, time and category, followed by the getDOUList values in the column
         /// order of getHeader.
         /// </summary>
-        private void write_dailycsv(string filename)
+        private bool write_dailycsv(string filename)
         {
             try
             {
@@ -365,14 +368,15 @@ namespace Z100MemModuleDownload
                                                 "Error Saving",
                                                 MessageBoxButton.OK,
                                                 MessageBoxImage.Information);
-                return;
+                return false;
             }
+            return true;
         }
          /// <summary>
          /// Builds five sheets in this order: ALL, DOU, CONFIG-EN, CONFIG-ME, EVENTS. Each sheet is
          /// added after the one before it, so that is the tab order. Runs on a worker thread.
          /// </summary>
-         private void write_excel(string filename)
+         private bool write_excel(string filename)
         {
             Excel.Application xlApp;
             Excel.Workbooks wbs;
@@ -389,7 +393,7 @@ namespace Z100MemModuleDownload
                                                 "Excel Error",
                                                 MessageBoxButton.OK,
                                                 MessageBoxImage.Information);
-                    return;
+                    return false;
                 }
             }
             catch(Exception e)
@@ -398,7 +402,7 @@ namespace Z100MemModuleDownload
                                                 "Excel Error",
                                                 MessageBoxButton.OK,
                                                 MessageBoxImage.Information);
-                return;
+                return false;
             }
             // Hidden, so no Excel window appears while the cells are filled.
             xlApp.Visible = false;
@@ -574,12 +578,14 @@ namespace Z100MemModuleDownload
 
             // SaveCopyAs writes the file without giving the workbook that name. The workbook stays
             // unsaved, and Close(false) then discards it without a prompt.
+            bool saved = true;
             try
             {
                 ((Excel._Workbook)(xlApp.ActiveWorkbook)).SaveCopyAs(filename);
             }
             catch
             {
+                saved = false;
                 MessageBox.Show(string.Format("File Could Not Be Opened"),
                                                 "Error Saving",
                                                 MessageBoxButton.OK,
@@ -614,6 +620,7 @@ namespace Z100MemModuleDownload
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
+            return saved;
         }
         /// <summary>
         /// Runs on the worker thread started by DownloadMM. A positive return from Init_MM_FTDI is
@@ -913,9 +920,9 @@ namespace Z100MemModuleDownload
                     }
                     t = new Thread(() =>
                     {
-                        write_csv(saveFileDialog.FileName);
+                        bool saved = write_csv(saveFileDialog.FileName);
                         unclaim_thread();
-                        Status_msg = "Saving Done";
+                        Status_msg = saved ? "Saving Done" : "Save Error";
                     }
                 );
                     t.Start();
@@ -967,9 +974,9 @@ namespace Z100MemModuleDownload
                     }
                     t = new Thread(() =>
                     {
-                        write_parametercsv(saveFileDialog.FileName, enum_units_t.ENGLISH);
+                        bool saved = write_parametercsv(saveFileDialog.FileName, enum_units_t.ENGLISH);
                         unclaim_thread();
-                        Status_msg = "Saving Done";
+                        Status_msg = saved ? "Saving Done" : "Save Error";
                     }
                     );
                     t.Start();
@@ -1023,9 +1030,9 @@ namespace Z100MemModuleDownload
                     }
                     t = new Thread(() =>
                     {
-                        write_parametercsv(saveFileDialog.FileName, enum_units_t.METRIC);
+                        bool saved = write_parametercsv(saveFileDialog.FileName, enum_units_t.METRIC);
                         unclaim_thread();
-                        Status_msg = "Saving Done";
+                        Status_msg = saved ? "Saving Done" : "Save Error";
                     }
                     );
                     t.Start();
@@ -1077,9 +1084,9 @@ namespace Z100MemModuleDownload
                     }
                     t = new Thread(() =>
                     {
-                        write_dailycsv(saveFileDialog.FileName);
+                        bool saved = write_dailycsv(saveFileDialog.FileName);
                         unclaim_thread();
-                        Status_msg = "Saving Done";
+                        Status_msg = saved ? "Saving Done" : "Save Error";
                     }
                     );
                     t.Start();
@@ -1131,9 +1138,9 @@ namespace Z100MemModuleDownload
                     }
                     t = new Thread(() =>
                     {
-                        write_excel(saveFileDialog.FileName);
+                        bool saved = write_excel(saveFileDialog.FileName);
                         unclaim_thread();
-                        Status_msg = "Saving Done";
+                        Status_msg = saved ? "Saving Done" : "Save Error";
                     }
                     );
                     t.Start();
