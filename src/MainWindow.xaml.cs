@@ -788,7 +788,7 @@ namespace Z100MemModuleDownload
                 // Reads 7936 event slots, stepping from the stored start index with
                 // inc_event_index. Only written slots are kept, in that stepping order, and
                 // orderLogs relies on this order.
-                for (int i = 0; i < 7936; ++i)
+                for (int i = 0; i < EVENT_LOG_COUNT; ++i)
                 {
                     event_log log = new event_log();
                     log.addData(data_buffer, get_event_address(event_cnter), model);
@@ -801,7 +801,7 @@ namespace Z100MemModuleDownload
                 UInt32 param_cnter = param_log_start_index;
                 // The same walk over 3072 parameter slots. Each entry also receives the
                 // calibration values read above.
-                for (int i = 0; i < 3072; ++i)
+                for (int i = 0; i < PARAM_LOG_COUNT; ++i)
                 {
                     param_log log = new param_log();
                     log.addData(data_buffer, get_param_address(param_cnter), model, BatteryCalibrationConfig);
@@ -813,7 +813,7 @@ namespace Z100MemModuleDownload
                 }
                 UInt32 dou_cnter = dou_log_start_index;
                 // The same walk over 2048 daily slots.
-                for (int i = 0; i < 2048; ++i)
+                for (int i = 0; i < DOU_LOG_COUNT; ++i)
                 {
                     dou_log log = new dou_log();
                     log.addData(data_buffer, get_dou_address(dou_cnter), model);
