@@ -60,7 +60,7 @@ namespace Z100MemModuleDownload
                     {
                         // DateTime throws on an out of range field, such as month 0 or second 60.
                         // Such a record is marked corrupted instead of failing the whole download.
-                        datetime_parsed = new DateTime((int)date.year, (int)date.month, (int)date.day, (int)date.hrs, (int)date.min, (int)date.sec);
+                        datetime_parsed = new DateTime(date.year, date.month, date.day, date.hrs, date.min, date.sec);
                     }
                     catch
                     {

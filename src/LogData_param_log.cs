@@ -106,7 +106,7 @@ namespace Z100MemModuleDownload
                 {
                     try
                     {
-                        datetime_parsed = new DateTime((int)date.year, (int)date.month, (int)date.day, (int)date.hrs, (int)date.min, (int)date.sec);
+                        datetime_parsed = new DateTime(date.year, date.month, date.day, date.hrs, date.min, date.sec);
                     }
                     catch
                     {

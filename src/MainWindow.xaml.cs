@@ -774,9 +774,9 @@ namespace Z100MemModuleDownload
                 BatteryCalibrationConfig.production_420_zero = BitConverter.ToUInt16(data_buffer, 22);
                 BatteryCalibrationConfig.production_420_span = BitConverter.ToUInt16(data_buffer, 24);
                 BatteryCalibrationConfig.temp_sensor_22C = BitConverter.ToUInt16(data_buffer, 26);
-                event_log_start_index = (UInt32)BitConverter.ToUInt16(data_buffer, 8);
-                param_log_start_index = (UInt32)BitConverter.ToUInt16(data_buffer, 10);
-                dou_log_start_index = (UInt32)BitConverter.ToUInt16(data_buffer, 12);
+                event_log_start_index = BitConverter.ToUInt16(data_buffer, 8);
+                param_log_start_index = BitConverter.ToUInt16(data_buffer, 10);
+                dou_log_start_index = BitConverter.ToUInt16(data_buffer, 12);
                 // model and BatteryCalibrationConfig must be filled before the loops below,
                 // because every addData call receives them.
                 model = (enum_model_t)data_buffer[16];
