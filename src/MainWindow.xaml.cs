@@ -425,7 +425,7 @@ namespace Z100MemModuleDownload
             sheet_all.Cells[1, 2] = "TIME";
             sheet_all.Cells[1, 3] = "TYPE";
             sheet_all.Cells[1, 4] = "MESSAGE";
-            ((Excel._Worksheet)sheet_all).Range["A1", "AZ1"].Font.Bold = true;
+            sheet_all.Range["A1", "AZ1"].Font.Bold = true;
             Int32 idx = 2;
             foreach (GenericLog l in orderLogs())
             {
@@ -441,7 +441,7 @@ namespace Z100MemModuleDownload
             sheet_events.Cells[1, 2] = "TIME";
             sheet_events.Cells[1, 3] = "TYPE";
             sheet_events.Cells[1, 4] = "MESSAGE";
-            ((Excel._Worksheet)sheet_events).Range["A1", "AZ1"].Font.Bold = true;
+            sheet_events.Range["A1", "AZ1"].Font.Bold = true;
             idx = 2;
             foreach(event_log log in event_logs)
             {
@@ -462,7 +462,7 @@ namespace Z100MemModuleDownload
                 sheet_DOU.Cells[1, col] = s;
                 ++col;
             }
-            ((Excel._Worksheet)sheet_DOU).Range["A1", "AZ1"].Font.Bold = true;
+            sheet_DOU.Range["A1", "AZ1"].Font.Bold = true;
             idx = 2;
             foreach (dou_log l in dou_logs)
             {
@@ -491,7 +491,7 @@ namespace Z100MemModuleDownload
                 sheet_param_eng.Cells[1, col] = s;
                 ++col;
             }
-            ((Excel._Worksheet)sheet_param_eng).Range["A1", "AZ1"].Font.Bold = true;
+            sheet_param_eng.Range["A1", "AZ1"].Font.Bold = true;
             idx = 2;
             // Seeded with the first row's own values, so the first row never gets red cells. Each
             // later value turns red when it differs from the same column in the row above.
@@ -536,7 +536,7 @@ namespace Z100MemModuleDownload
                 sheet_param_met.Cells[1, col] = s;
                 ++col;
             }
-            ((Excel._Worksheet)sheet_param_met).Range["A1", "AZ1"].Font.Bold = true;
+            sheet_param_met.Range["A1", "AZ1"].Font.Bold = true;
             idx = 2;
             List<string> mparam_old = new List<string>();
             if (param_logs.Count > 0)
@@ -568,11 +568,11 @@ namespace Z100MemModuleDownload
             #endregion
 
             //autofit the columns
-            ((Excel._Worksheet)sheet_events).Range["A1", "AZ1000"].Columns.AutoFit();
-            ((Excel._Worksheet)sheet_param_met).Range["A1", "AZ1000"].Columns.AutoFit();
-            ((Excel._Worksheet)sheet_param_eng).Range["A1", "AZ1000"].Columns.AutoFit();
-            ((Excel._Worksheet)sheet_DOU).Range["A1", "AZ1000"].Columns.AutoFit();
-            ((Excel._Worksheet)sheet_all).Range["A1", "AZ1000"].Columns.AutoFit();
+            sheet_events.Range["A1", "AZ1000"].Columns.AutoFit();
+            sheet_param_met.Range["A1", "AZ1000"].Columns.AutoFit();
+            sheet_param_eng.Range["A1", "AZ1000"].Columns.AutoFit();
+            sheet_DOU.Range["A1", "AZ1000"].Columns.AutoFit();
+            sheet_all.Range["A1", "AZ1000"].Columns.AutoFit();
             //set the first sheet as the default
             wb.Sheets[1].Select();
 
@@ -581,7 +581,7 @@ namespace Z100MemModuleDownload
             bool saved = true;
             try
             {
-                ((Excel._Workbook)(xlApp.ActiveWorkbook)).SaveCopyAs(filename);
+                xlApp.ActiveWorkbook.SaveCopyAs(filename);
             }
             catch
             {

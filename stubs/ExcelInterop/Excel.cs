@@ -46,7 +46,6 @@ namespace Microsoft.Office.Interop.Excel
 
     public interface _Workbook
     {
-        void SaveCopyAs(string Filename);
         void Close(object SaveChanges, object Filename, object RouteWorkbook);
     }
 
@@ -96,14 +95,7 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public interface _Worksheet
-    {
-        string Name { set; }
-        Range Cells { get; }
-        Range Range { get; }
-    }
-
-    public class Worksheet : _Worksheet
+    public class Worksheet
     {
         internal readonly IXLWorksheet sheet;
 
