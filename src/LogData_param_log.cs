@@ -431,7 +431,6 @@ namespace Z100MemModuleDownload
             /// </summary>
             public List<string> getParameters(enum_units_t _u)
             {
-                string parms;
                 List<string> list = new List<string>
                 {
                     getMode() ?? @"",
@@ -442,11 +441,8 @@ namespace Z100MemModuleDownload
                     $"{getBackPressure(_u)}",
                     $"{getInjectionRate(_u)}"
                 };
-                parms = getIsFlowSpanCalibrated() ? "Calibrated" : "NA";
-                list.Add(parms);
-
-                parms = getIsFlowZeroCalibrated() ? "Calibrated" : "NA";
-                list.Add(parms);
+                list.Add(getIsFlowSpanCalibrated() ? "Calibrated" : "NA");
+                list.Add(getIsFlowZeroCalibrated() ? "Calibrated" : "NA");
 
                 list.Add($"{getMaxFlowRate(_u)}");
                 list.Add($"{getLowFlowShutoffPercent()}");
