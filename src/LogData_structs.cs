@@ -27,7 +27,7 @@ namespace Z100MemModuleDownload
         public struct alarm_t
         {
             /// <summary>
-            /// This struct is not read by the decoders shown.
+            /// This struct is not read by the decoders.
             /// </summary>
             public byte alarm_cfg;
         }

@@ -480,7 +480,7 @@ namespace Z100MemModuleDownload
                 ++idx;
             }
             #endregion
-            #region Daily English Config
+            #region English parameter sheet
             List<string> engheader = param_log.getParameterHeader(enum_units_t.ENGLISH);
             sheet_param_eng.Cells[1, 1] = "DATE";
             sheet_param_eng.Cells[1, 2] = "TIME";
@@ -525,7 +525,7 @@ namespace Z100MemModuleDownload
                 ++idx;
             }
             #endregion
-            #region Daily Metric Config
+            #region Metric parameter sheet
             List<string> metheader = param_log.getParameterHeader(enum_units_t.METRIC);
             sheet_param_met.Cells[1, 1] = "DATE";
             sheet_param_met.Cells[1, 2] = "TIME";
